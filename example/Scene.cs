@@ -11,7 +11,8 @@ namespace Wink.Example;
 public class Scene
 {
     public const float FrameSeconds = 1f / 60f;
-    public const int SlotCount = 6, ClosedEyesSlot = 4;
+    public const int ClosedEyesSlot = 4;
+    private const int SlotCount = 6;
 
     public readonly Player Me = new(1), Other = new(2);
     public readonly PlayerAvatar Local, Remote;
@@ -83,7 +84,7 @@ public class Scene
 
     // Six slots: 0 the open-eyed face at full weight, 4 the closed-eyes face (its right eye the
     // most closed), the others half-lidded faces at no weight.
-    public static PlayerExpression Face(GameObject go, PlayerAvatar avatar, bool isLocal)
+    private static PlayerExpression Face(GameObject go, PlayerAvatar avatar, bool isLocal)
     {
         var face = go.AddComponent<PlayerExpression>();
         face.playerAvatar = avatar;
