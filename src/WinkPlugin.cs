@@ -24,6 +24,6 @@ public class WinkPlugin : BaseUnityPlugin
         // Config has to be bound first, because the patches read its entries.
         new Harmony(MyPluginInfo.PLUGIN_GUID).PatchAll();
 
-        Logger.LogInfo($"{"Wink"} v{BuildInfo.Version} loaded");
+        Logger.LogInfo($"{MyPluginInfo.PLUGIN_NAME} v{BuildInfo.Version} loaded");
     }
 }
