@@ -66,13 +66,13 @@ internal static class WinkUpdatePatch
 
         // While the preview's wink is running, keep the preview from shrinking away.
         bool previewHold = false;
-        var ui2 = PlayerExpressionsUI.instance;
-        if (ui2 != null && ui2.playerExpression != null &&
-            WinkAnim.TryGet(ui2.playerExpression, out _, out _))
+        var previewUi = PlayerExpressionsUI.instance;
+        if (previewUi != null && previewUi.playerExpression != null &&
+            WinkAnim.TryGet(previewUi.playerExpression, out _, out _))
         {
             // The local avatar also resets it, since the preview's own Update may not run every
             // frame.
-            if (ui2.playerExpression == __instance || localLive) ui2.ShrinkReset();
+            if (previewUi.playerExpression == __instance || localLive) previewUi.ShrinkReset();
             previewHold = localLive;
         }
 
